@@ -50,7 +50,7 @@ public class Plugin : BaseUnityPlugin
         Logger.LogInfo($"Plugin {MyPluginInfo.PLUGIN_GUID} is loaded!");
 
         // This patches every [HarmonyPatch] class in this assembly at load time.
-        Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly());
+        new Harmony(MyPluginInfo.PLUGIN_GUID).PatchAll(Assembly.GetExecutingAssembly());
         
         Logger.LogInfo("Creating Narrator");
         GameObject obj = new GameObject();
