@@ -76,7 +76,7 @@ public class Historian
 
         for (int i = 0; i < eventsToNarrate; i++)
         {
-            EventType eventType = (EventType)UnityEngine.Random.Range(0, 1);
+            EventType eventType = (EventType)UnityEngine.Random.Range(0, Enum.GetValues(typeof(EventType)).Length);
             switch (eventType)
             {
                 case EventType.Death:
