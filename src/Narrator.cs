@@ -102,7 +102,7 @@ public class Narrator : MonoBehaviour
     private bool _keepGeneratedFiles = true;
 
     private string _openAIApiKey;
-    private const string _openAIBaseUrl = "https://api.openai.com/v1/chat/completions";
+    private string _openAIBaseUrl = "https://api.openai.com/v1/chat/completions";
 
     private string _elevenLabsApiKey;
 
@@ -216,6 +216,8 @@ public class Narrator : MonoBehaviour
         _voiceId = plugin.VoiceID;
         _isVoiceOn = plugin.UseTTS;
         _openAIApiKey = plugin.OpenAIAPIKey;
+        _openAIBaseUrl = plugin.OpenAIURL;
+        _apiUrl = plugin.ElevenLabsURL;
 
         _keepGeneratedFiles = plugin.KeepGeneratedFiles;
         // Custom prompts get a fixed prefix, so the game context and the brevity rule stay in

@@ -39,6 +39,12 @@ public class Plugin : BaseUnityPlugin
     ConfigEntry<string> _cfgOpenAIAPIKey;
     public string OpenAIAPIKey => _cfgOpenAIAPIKey.Value;
 
+    ConfigEntry<string> _cfgOpenAIURL;
+    public string OpenAIURL => _cfgOpenAIURL.Value;
+
+    ConfigEntry<string> _cfgElevenLabsURL;
+    public string ElevenLabsURL => _cfgElevenLabsURL.Value;
+
     void Awake()
     {
         // This is set first, because the narrator's Awake reads Plugin.Instance during
@@ -105,5 +111,13 @@ public class Plugin : BaseUnityPlugin
             "OpenAIAPIKey",
             "change_this_to_your_key",
             "Your API key to access ChatGPT, without this, there will be no narration.\nCan be found at https://platform.openai.com/api-keys.");
+        _cfgOpenAIURL = Config.Bind("API",
+            "OpenAIURL",
+            "https://api.openai.com/v1/chat/completions",
+            "The address of the chat completions service that writes the narration.");
+        _cfgElevenLabsURL = Config.Bind("API",
+            "ElevenLabsURL",
+            "https://api.elevenlabs.io",
+            "The address of the text-to-speech service that voices the narration.");
     }
 }
