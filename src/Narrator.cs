@@ -375,9 +375,7 @@ public class Narrator : MonoBehaviour
         if (_audioSource != null)
         {
             var fileName = SetupFileName(message);
-            // The path segments are joined with a backslash, which works as a separator on
-            // Windows.
-            string filePath = $"{_audioFolder}\\{fileName}";
+            string filePath = Path.Combine(_audioFolder, fileName);
             filePath = Path.Combine(Application.dataPath, filePath);
             
             if (!File.Exists(filePath))
@@ -442,7 +440,7 @@ public class Narrator : MonoBehaviour
     {
         try
         {
-            string filePathAndFolder = $"{_audioFolder}\\{filePath}";
+            string filePathAndFolder = Path.Combine(_audioFolder, filePath);
             // filePath is already rooted, so the second Path.Combine below returns it unchanged.
             filePath = Path.Combine(Application.dataPath, filePathAndFolder);;
             
@@ -465,7 +463,7 @@ public class Narrator : MonoBehaviour
     {
         if (name == "")
             name = _fileName;
-        string folderAndFile = $"{_audioFolder}\\{name}";
+        string folderAndFile = Path.Combine(_audioFolder, name);
         string filePath = Path.Combine(Application.dataPath, folderAndFile);
         
         Logger.Log("Getting file at path " + filePath);
