@@ -1,0 +1,71 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+namespace Narrator.Tests;
+
+[Collection("Game")]
+public class ChatTests(Game game)
+{
+    private const string Task = "What is our task?";
+
+    [Fact]
+    public void ARoundSummaryIsNarratedAsACaptionThatThenHides()
+    {
+        var record = game.NarrateRound();
+        Assert.True(game.WaitFor(() => game.Output.Contains($"[screen] {record}\n")));
+        Assert.Contains(game.Chats(), chat => chat.user == record);
+        Assert.True(game.WaitFor(() => game.Output.Split($"[screen] {record}\n")[1].Contains("[screen] (no caption)")));
+    }
+
+    [Fact]
+    public void TasksComeOnKeyIAndInAboutHalfOfTheRounds()
+    {
+        game.Mark();
+        Input.Press(KeyCode.I);
+        Assert.True(game.WaitFor(() => game.Output.Contains($"[screen] {Task}\n")));
+
+        game.Mark();
+        for (int round = 0; round < 40; round++)
+            game.Do(() => game.Versus.ToPlaceMode());
+        Assert.InRange(Regex.Matches(game.Output, "Task generating").Count, 6, 34);
+    }
+
+    [Fact]
+    public void ACustomPromptFollowsTheFixedPrefixAndAnEmptyOneKeepsTheBuiltIn()
+    {
+        var before = game.Chats().Length;
+        Input.Press(KeyCode.I);
+        Assert.True(game.WaitFor(() => game.Chats().Skip(before).Any(chat => chat.user == Task)));
+        Assert.Equal("In a game of Ultimate Chicken Horse, you are a narrator. Remember to keep your responses extremely short. "
+                     + Game.TaskPrompt, game.Chats().Skip(before).First(chat => chat.user == Task).system);
+
+        var record = game.NarrateRound();
+        Assert.True(game.WaitFor(() => game.Chats().Skip(before).Any(chat => chat.user == record)));
+        Assert.StartsWith("In a game of Ultimate Chicken Horse, a round just ended.",
+            game.Chats().Skip(before).First(chat => chat.user == record).system);
+    }
+
+    [Fact]
+    public void AWrongKeyIsRefusedAndARoundWithoutRecordsAsksNothing()
+    {
+        game.SetNarratorField("_openAIApiKey", "wrong");
+        try
+        {
+            game.Mark();
+            Input.Press(KeyCode.I);
+            Assert.True(game.WaitFor(() => game.Output.Contains("[screen] Error: Unauthorized\n")));
+        }
+        finally
+        {
+            game.SetNarratorField("_openAIApiKey", "openai-key");
+        }
+
+        Historian.ClearEvents();
+        var before = game.Chats().Length;
+        game.Do(() => game.Versus.ToPlaceMode());
+        game.WaitFor(() => false, 1);
+        Assert.All(game.Chats().Skip(before), chat => Assert.Equal(Task, chat.user));
+    }
+}
