@@ -42,14 +42,14 @@ namespace Services
             app.MapPost("/v1/chat/completions", async (HttpRequest request) =>
             {
                 if (request.Headers.Authorization != $"Bearer {openAIKey}")
-                    return Results.Unauthorized();
+                    return Refuse("chat");
                 var body = await Receive(request);
                 var messages = body.GetProperty("messages").EnumerateArray().ToList();
                 string Last(string role) => messages.LastOrDefault(m => m.GetProperty("role").GetString() == role)
                     is { ValueKind: JsonValueKind.Object } message ? message.GetProperty("content").GetString() : "";
                 var system = Last("system").Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 var user = Last("user");
-                Console.WriteLine($"[chat] system: {string.Join(' ', system.Take(8))}… | user: {user}");
+                Console.WriteLine($"[chat] system: {string.Join(' ', system.Take(24))}{(system.Length > 24 ? "…" : "")} | user: {user}");
                 // No language model can be had here, so the answer is the user's own message.
                 return Results.Json(new { choices = new[] { new { message = new { role = "assistant", content = user } } } });
             });
@@ -57,7 +57,7 @@ namespace Services
             app.MapPost("/v1/text-to-speech/{voiceId}", async (HttpRequest request, string voiceId) =>
             {
                 if (request.Headers["xi-api-key"] != elevenLabsKey)
-                    return Results.Unauthorized();
+                    return Refuse("tts");
                 var text = (await Receive(request)).GetProperty("text").GetString();
                 Console.WriteLine($"[tts] voice {voiceId}: {text}");
                 var wave = Path.GetTempFileName();
@@ -76,6 +76,12 @@ namespace Services
 
             await app.StartAsync();
             return app;
+        }
+
+        private static IResult Refuse(string service)
+        {
+            Console.WriteLine($"[{service}] refused: no valid key");
+            return Results.Unauthorized();
         }
 
         private static async Task<JsonElement> Receive(HttpRequest request)
