@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Text.RegularExpressions;
-using UnityEngine;
 using Xunit;
 
 namespace Narrator.Tests;
@@ -23,12 +22,12 @@ public class ChatTests(Game game)
     public void TasksComeOnKeyIAndInAboutHalfOfTheRounds()
     {
         game.Mark();
-        Input.Press(KeyCode.I);
+        game.Command("key I");
         Assert.True(game.WaitFor(() => game.Output.Contains($"[screen] {Task}\n")));
 
         game.Mark();
         for (int round = 0; round < 40; round++)
-            game.Do(() => game.Versus.ToPlaceMode());
+            game.Command("round");
         Assert.InRange(Regex.Matches(game.Output, "Task generating").Count, 6, 34);
     }
 
@@ -36,7 +35,7 @@ public class ChatTests(Game game)
     public void ACustomPromptFollowsTheFixedPrefixAndAnEmptyOneKeepsTheBuiltIn()
     {
         var before = game.Chats().Length;
-        Input.Press(KeyCode.I);
+        game.Command("key I");
         Assert.True(game.WaitFor(() => game.Chats().Skip(before).Any(chat => chat.user == Task)));
         Assert.Equal("In a game of Ultimate Chicken Horse, you are a narrator. Remember to keep your responses extremely short. "
                      + Game.TaskPrompt, game.Chats().Skip(before).First(chat => chat.user == Task).system);
@@ -54,7 +53,7 @@ public class ChatTests(Game game)
         try
         {
             game.Mark();
-            Input.Press(KeyCode.I);
+            game.Command("key I");
             Assert.True(game.WaitFor(() => game.Output.Contains("[screen] Error: Unauthorized\n")));
         }
         finally
@@ -64,7 +63,7 @@ public class ChatTests(Game game)
 
         Historian.ClearEvents();
         var before = game.Chats().Length;
-        game.Do(() => game.Versus.ToPlaceMode());
+        game.Command("round");
         game.WaitFor(() => false, 1);
         Assert.All(game.Chats().Skip(before), chat => Assert.Equal(Task, chat.user));
     }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -8,6 +7,7 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
 using BepInEx;
+using Host;
 using Services;
 using UnityEngine;
 using Xunit;
@@ -25,9 +25,7 @@ public sealed class Game
 {
     public const string TaskPrompt = "Give them a task about hats.";
     public readonly string Folder = Path.Combine(Path.GetTempPath(), "narrator-" + Guid.NewGuid().ToString("N"));
-    public readonly VersusControl Versus;
-    private readonly ScoreKeeper _scoreKeeper;
-    private readonly Dictionary<int, Character> _characters = new();
+    private readonly Lobby _lobby;
     private readonly StringWriter _output = new();
     private readonly TextWriter _console;
     private int _mark;
@@ -40,12 +38,7 @@ public sealed class Game
             + $"OpenAIURL = {url}/v1/chat/completions\nElevenLabsAPIKey = elevenlabs-key\nElevenLabsURL = {url}\n");
         Console.SetOut(_console = TextWriter.Synchronized(_output));
         Chainloader.Load(Folder, typeof(Plugin).Assembly);
-
-        var lobby = new GameObject("LobbyManager").AddComponent<LobbyManager>();
-        lobby.CurrentGameController = new GameObject("GameControl").AddComponent<GameControl>();
-        lobby.CurrentGameController.UICamera = new GameObject("UICamera").AddComponent<Camera>();
-        _scoreKeeper = new GameObject("ScoreKeeper").AddComponent<ScoreKeeper>();
-        Versus = new GameObject("VersusControl").AddComponent<VersusControl>();
+        _lobby = new Lobby();
         Engine.RunFrame(0.02f);
     }
 
@@ -70,31 +63,13 @@ public sealed class Game
             _mark = _output.GetStringBuilder().Length;
     }
 
-    public Character Player(int number)
-    {
-        if (!_characters.TryGetValue(number, out var character))
-        {
-            character = _characters[number] = new GameObject("Player" + number).AddComponent<Character>();
-            character.PlayerNumber = number;
-        }
-        return character;
-    }
-
-    public void Death(int player, Character.Animals animal, string cause, int killer = 0)
-    {
-        Player(player).CharacterSprite = animal;
-        Player(player).setupDeath(cause, killer);
-    }
-
-    public void Finish(int player, PointBlock.pointBlockType type) =>
-        _scoreKeeper.CountPoint(new PointBlock { playerNumber = player, type = type });
-
     /// <summary>
-    /// Runs the action as a game event, in a frame.
+    /// Runs the Host's commands as the game's events, in one frame.
     /// </summary>
-    public void Do(Action action)
+    public void Command(params string[] lines)
     {
-        Engine.Post(action);
+        foreach (var line in lines)
+            Engine.Post(() => _lobby.Run(line));
         Engine.RunFrame(0.02f);
     }
 
@@ -135,12 +110,7 @@ public sealed class Game
         for (int round = 0; round < 40; round++)
         {
             Mark();
-            Do(() =>
-            {
-                Death(1, Character.Animals.Chicken, "Spikes");
-                Death(2, Character.Animals.Horse, "Saw", 1);
-                Versus.ToPlaceMode();
-            });
+            Command("death 1 Chicken Spikes", "death 2 Horse Saw 1", "round");
             var picked = Regex.Match(Output, "Narrating '(.*died.*)'");
             if (picked.Success)
                 return picked.Groups[1].Value;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
-using static Character.Animals;
-using static PointBlock.pointBlockType;
 
 namespace Narrator.Tests;
 
@@ -15,11 +13,7 @@ public class RoundRecordTests(Game game)
     public void DeathsAreRecordedWithTheKillersAnimal()
     {
         Historian.ClearEvents();
-        game.Do(() =>
-        {
-            game.Death(1, Chicken, "World");
-            game.Death(2, Horse, "Spikes", 1);
-        });
+        game.Command("death 1 Chicken World", "death 2 Horse Spikes 1");
         Assert.StartsWith("chicken died by ", Historian._deathList[0]);
         Assert.Equal("horse died by Spikes, caused by chicken", Historian._deathList[1]);
     }
@@ -28,11 +22,7 @@ public class RoundRecordTests(Game game)
     public void WorldIsReplacedByTheRoundsPhrase()
     {
         Historian.ClearEvents();
-        game.Do(() =>
-        {
-            game.Death(3, Sheep, "World");
-            game.Death(4, Raccoon, "World");
-        });
+        game.Command("death 3 Sheep World", "death 4 Raccoon World");
         var phrase = Historian._deathList[0].Substring("sheep died by ".Length);
         Assert.NotEqual("World", phrase);
         Assert.Equal("raccoon died by " + phrase, Historian._deathList[1]);
@@ -42,7 +32,7 @@ public class RoundRecordTests(Game game)
     public void AKillerWhoseAnimalIsNotKnownIsLeftOut()
     {
         Historian.ClearEvents();
-        game.Do(() => game.Death(5, Sheep, "Saw", 9));
+        game.Command("death 5 Sheep Saw 9");
         Assert.Equal(new[] { "sheep died by Saw" }, Historian._deathList);
     }
 
@@ -50,13 +40,7 @@ public class RoundRecordTests(Game game)
     public void FinishesAreRecordedOnlyForPlayersWhoDied()
     {
         Historian.ClearEvents();
-        game.Do(() =>
-        {
-            game.Death(2, Horse, "Spikes");
-            game.Finish(2, victory);
-            game.Finish(2, point);
-            game.Finish(8, point);
-        });
+        game.Command("death 2 Horse Spikes", "finish 2 victory", "finish 2 point", "finish 8 point");
         Assert.Equal(new[] { "horse got to the finish line after dying.", "horse got to the finish line." },
             Historian._victoryList);
     }
@@ -68,13 +52,9 @@ public class RoundRecordTests(Game game)
         var picked = new HashSet<string>();
         for (int round = 0; round < 40 && picked.Count < 2; round++)
         {
-            game.Do(() =>
-            {
-                game.Death(1, Chicken, "Spikes");
-                game.Finish(1, point);
-            });
+            game.Command("death 1 Chicken Spikes", "finish 1 point");
             game.Mark();
-            game.Do(() => game.Versus.ToPlaceMode());
+            game.Command("round");
             picked.UnionWith(records.Where(record => game.Output.Contains($"Narrating '{record}'")));
             Assert.Empty(Historian._deathList);
             Assert.Empty(Historian._victoryList);
@@ -85,14 +65,9 @@ public class RoundRecordTests(Game game)
     [Fact]
     public void AWinnerDropsEveryRecord()
     {
-        game.Do(() =>
-        {
-            game.Death(1, Chicken, "Spikes");
-            game.Finish(1, point);
-            game.Versus.RpcSetWinner(game.Player(1).gameObject);
-        });
+        game.Command("death 1 Chicken Spikes", "finish 1 point", "winner 1");
         game.Mark();
-        game.Do(() => game.Versus.ToPlaceMode());
+        game.Command("round");
         Assert.Contains(" events will be narrated", game.Output);
         Assert.DoesNotContain("Narrating '", game.Output);
     }

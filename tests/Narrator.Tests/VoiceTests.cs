@@ -42,10 +42,10 @@ public class VoiceTests(Game game)
         File.Delete(TestLine);
         var voiced = Voiced("Testing testing");
         game.Mark();
-        Input.Press(KeyCode.L);
+        game.Command("key L");
         Assert.True(game.WaitFor(() => Played("Testingtesting.mp3") == 1));
         Assert.True(File.Exists(TestLine));
-        Input.Press(KeyCode.L);
+        game.Command("key L");
         Assert.True(game.WaitFor(() => Played("Testingtesting.mp3") == 2));
         Assert.Equal(voiced + 1, Voiced("Testing testing"));
     }
@@ -56,7 +56,7 @@ public class VoiceTests(Game game)
         File.WriteAllBytes(TestLine, new byte[] { 0 });
         try
         {
-            Input.Press(KeyCode.P);
+            game.Command("key P");
             Engine.RunFrame(0.02f);
             Assert.False(Directory.Exists(game.AudioFolder));
         }
@@ -73,11 +73,11 @@ public class VoiceTests(Game game)
         try
         {
             game.SetNarratorField("_keepGeneratedFiles", true);
-            Application.Quit();
+            game.Command("quit");
             Assert.True(File.Exists(TestLine));
             // KeepGeneratedFiles is false in the config.
             game.SetNarratorField("_keepGeneratedFiles", Plugin.Instance.KeepGeneratedFiles);
-            Application.Quit();
+            game.Command("quit");
             Assert.False(Directory.Exists(game.AudioFolder));
         }
         finally
@@ -94,7 +94,7 @@ public class VoiceTests(Game game)
         try
         {
             game.Mark();
-            Input.Press(KeyCode.L);
+            game.Command("key L");
             Assert.True(game.WaitFor(() => game.Output.Contains("Error downloading audio: HTTP/1.1 401 Unauthorized")));
             game.WaitFor(() => false, 1);
             Assert.Equal(0, Played("Testingtesting.mp3"));
