@@ -20,6 +20,10 @@ public class Transcriber : MonoBehaviour
     private void Awake()
     {
         _attachedCamera = Camera.main;
+        // Update respawns the text only for a missing or inactive camera, so a main camera that is
+        // there now gets it here.
+        if (_attachedCamera != null && _attachedCamera.isActiveAndEnabled)
+            SpawnText();
     }
     
     
@@ -119,6 +123,9 @@ public class Transcriber : MonoBehaviour
             _text.gameObject.SetActive(true);
             _text.text = text;
         }
+
+        // An earlier timed hide would otherwise hide this new text.
+        CancelInvoke();
 
         // A zero or negative timeUntilDisable leaves the text shown until DisableText is called.
         if (timeUntilDisable > 0)

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
 namespace Narrator.Tests;
@@ -16,6 +17,26 @@ public class ChatTests(Game game)
         Assert.True(game.WaitFor(() => game.Output.Contains($"[screen] {record}\n")));
         Assert.Contains(game.Chats(), chat => chat.user == record);
         Assert.True(game.WaitFor(() => game.Output.Split($"[screen] {record}\n")[1].Contains("[screen] (no caption)")));
+    }
+
+    [Fact]
+    public void ACaptionShowsUnderAMainCameraAndStaysPastAnEarlierTimedHide()
+    {
+        var camera = new GameObject("Main Camera").AddComponent<Camera>();
+        var transcriber = new GameObject().AddComponent<Transcriber>();
+        try
+        {
+            transcriber.SetText("First", 1);
+            transcriber.SetText("Second", 5);
+            Engine.RunFrame(2);
+            Assert.True(transcriber.Text.gameObject.activeInHierarchy);
+            Assert.Equal("Second", transcriber.Text.text);
+        }
+        finally
+        {
+            UnityEngine.Object.Destroy(transcriber.gameObject);
+            UnityEngine.Object.Destroy(camera.gameObject);
+        }
     }
 
     [Fact]

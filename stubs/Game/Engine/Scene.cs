@@ -18,8 +18,9 @@ public static class Application
 
 public class Camera : Behaviour
 {
-    // The stand-in's scene has no camera tagged as the main one; the game's UI camera is the one.
-    public static Camera main => null;
+    // The stand-in has no tags: the main camera is an active one on an object named as the engine
+    // names it. The Host's scene has none, so the game's UI camera is the one there.
+    public static Camera main => Object.All.OfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.gameObject.name == "Main Camera");
 }
 
 public enum RenderMode { ScreenSpaceOverlay }
