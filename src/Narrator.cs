@@ -506,12 +506,13 @@ public class Narrator : MonoBehaviour
     }
 
     /// <summary>
-    /// The name uses up to 50 non-whitespace characters, so different lines that share the same
-    /// first 50 characters map to the same cached file.
+    /// The name uses up to 50 non-whitespace characters that a file name may hold, so different
+    /// lines that share the same first 50 such characters map to the same cached file.
     /// </summary>
     public static string SetupFileName(string message)
     {
-        return $"{ShortenSentence(RemoveWhiteSpace(message), 50)}.mp3";
+        string name = string.Concat(RemoveWhiteSpace(message).Split(Path.GetInvalidFileNameChars()));
+        return $"{ShortenSentence(name, 50)}.mp3";
     }
 
     public async Task<string> AskChatGPT(string prompt, string systemPrompt = "")

@@ -37,6 +37,22 @@ public class VoiceTests(Game game)
     }
 
     [Fact]
+    public void ATaskWithASlashIsVoicedAndPlayed()
+    {
+        Narrator.Instance._isVoiceOn = true;
+        try
+        {
+            game.Mark();
+            Engine.Post(() => Narrator.Instance.GenerateRandomTask("Swap hats and/or shoes"));
+            Assert.True(game.WaitFor(() => Played("Swaphatsandorshoes.mp3") == 1));
+        }
+        finally
+        {
+            Narrator.Instance._isVoiceOn = false;
+        }
+    }
+
+    [Fact]
     public void TheTestLineIsVoicedOnceAndThenPlayedFromItsFile()
     {
         File.Delete(TestLine);
