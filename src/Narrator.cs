@@ -262,7 +262,8 @@ public class Narrator : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.P))
         {
             Logger.Log("Removing generated files");
-            Directory.Delete(Path.Combine(Application.dataPath, _audioFolder), true);
+            if (Directory.Exists(Path.Combine(Application.dataPath, _audioFolder)))
+                Directory.Delete(Path.Combine(Application.dataPath, _audioFolder), true);
         }
     }
 
@@ -395,7 +396,7 @@ public class Narrator : MonoBehaviour
                 };
                 postData.voice_settings = voiceSetting;
                 string json = JsonConvert.SerializeObject(postData);
-                UploadHandlerRaw UH = new UploadHandlerRaw(Encoding.ASCII.GetBytes(json));
+                UploadHandlerRaw UH = new UploadHandlerRaw(Encoding.UTF8.GetBytes(json));
 
                 string url = $"{_apiUrl}/v1/text-to-speech/{_voiceId}?optimize_streaming_latency={LatencyOptimization}";
 
@@ -418,6 +419,7 @@ public class Narrator : MonoBehaviour
                 if (request.result != UnityWebRequest.Result.Success)
                 {
                     Debug.LogError("Error downloading audio: " + request.error);
+                    request.Dispose();
                     yield break;
                 }
 
@@ -447,6 +449,8 @@ public class Narrator : MonoBehaviour
             string fileName = filePath;
             string fullPath = Path.Combine(Application.dataPath, fileName);
 
+            // The folder is gone after the delete key, until the next start.
+            Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
             File.WriteAllBytes(fullPath, audioData);
             Debug.Log("Audio saved to: " + fullPath);
         }
