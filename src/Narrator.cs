@@ -262,8 +262,9 @@ public class Narrator : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.P))
         {
             Logger.Log("Removing generated files");
-            if (Directory.Exists(Path.Combine(Application.dataPath, _audioFolder)))
-                Directory.Delete(Path.Combine(Application.dataPath, _audioFolder), true);
+            string generationFolder = Path.Combine(Application.dataPath, _audioFolder);
+            if (Directory.Exists(generationFolder))
+                Directory.Delete(generationFolder, true);
         }
     }
 

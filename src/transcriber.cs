@@ -20,9 +20,9 @@ public class Transcriber : MonoBehaviour
     private void Awake()
     {
         _attachedCamera = Camera.main;
-        // Update respawns the text only for a missing or inactive camera, so a main camera that is
-        // there now gets it here.
-        if (_attachedCamera != null && _attachedCamera.isActiveAndEnabled)
+        // Update respawns the text only for a missing or inactive camera, so a main camera (always
+        // an active one) that is there now gets it here.
+        if (_attachedCamera != null)
             SpawnText();
     }
     
