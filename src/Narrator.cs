@@ -298,9 +298,7 @@ public class Narrator : MonoBehaviour
 
     private async Task<string> PromptToText(string prompt, string systemPrompt = "")
     {
-        string answer = await AskChatGPT(prompt, systemPrompt);
-
-        return answer;
+        return await AskChatGPT(prompt, systemPrompt);
     }
 
     /// <summary>
@@ -335,15 +333,15 @@ public class Narrator : MonoBehaviour
 
     public async void DescribeRoundEvents(string prompt = "")
     {
-        string deaths = Historian.GetAndResetEvents();
+        string events = Historian.GetAndResetEvents();
         // With no recorded events, no request is sent at all.
-        if (Util_String.NullOrEmpty(deaths))
+        if (Util_String.NullOrEmpty(events))
             return;
-        string task = await PromptToText(deaths, prompt == "" ? _defaultRoundEventsNarrationPrompt : prompt);
+        string narration = await PromptToText(events, prompt == "" ? _defaultRoundEventsNarrationPrompt : prompt);
         if (_isVoiceOn)
-            await GenerateAudio(task);
+            await GenerateAudio(narration);
         else
-            AddNarratedText(task, null);
+            AddNarratedText(narration, null);
     }
 
     private void PlayAudioOneShot(AudioClip clip)
@@ -397,7 +395,7 @@ public class Narrator : MonoBehaviour
                 };
                 postData.voice_settings = voiceSetting;
                 string json = JsonConvert.SerializeObject(postData);
-                UploadHandlerRaw UH = new UploadHandlerRaw(Encoding.UTF8.GetBytes(json));
+                UploadHandlerRaw uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(json));
 
                 string url = $"{_apiUrl}/v1/text-to-speech/{_voiceId}?optimize_streaming_latency={LatencyOptimization}";
 
@@ -406,7 +404,7 @@ public class Narrator : MonoBehaviour
                 UnityWebRequest request = UnityWebRequest.Post(url, json);
                 DownloadHandlerAudioClip downloadHandler = new DownloadHandlerAudioClip(url, AudioType.MPEG);
 
-                request.uploadHandler = UH;
+                request.uploadHandler = uploadHandler;
                 request.downloadHandler = downloadHandler;
 
                 request.SetRequestHeader("Content-Type", "application/json");
@@ -439,21 +437,17 @@ public class Narrator : MonoBehaviour
         }
     }
     
-    void SaveAudioToFile(byte[] audioData, string filePath)
+    void SaveAudioToFile(byte[] audioData, string fileName)
     {
         try
         {
-            string filePathAndFolder = Path.Combine(_audioFolder, filePath);
-            // filePath is already rooted, so the second Path.Combine below returns it unchanged.
-            filePath = Path.Combine(Application.dataPath, filePathAndFolder);;
-            
-            string fileName = filePath;
-            string fullPath = Path.Combine(Application.dataPath, fileName);
+            string filePathAndFolder = Path.Combine(_audioFolder, fileName);
+            string filePath = Path.Combine(Application.dataPath, filePathAndFolder);
 
             // The folder is gone after the delete key, until the next start.
-            Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
-            File.WriteAllBytes(fullPath, audioData);
-            Debug.Log("Audio saved to: " + fullPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+            File.WriteAllBytes(filePath, audioData);
+            Debug.Log("Audio saved to: " + filePath);
         }
         catch (Exception e)
         {
@@ -502,7 +496,7 @@ public class Narrator : MonoBehaviour
     {
         // Whitespace is removed so that the text can form a file name. For example, "Hi there"
         // becomes "Hithere".
-        return new string((message.ToCharArray().Where(c => !Char.IsWhiteSpace(c)).ToArray()));
+        return new string(message.Where(c => !Char.IsWhiteSpace(c)).ToArray());
     }
 
     public static string ShortenSentence(string message, int maxCharacters = 50)
