@@ -57,8 +57,7 @@ public class Historian
     /// </summary>
     public static string GetAndResetEvents(bool randomiseWorldString = true)
     {
-        var narration = "";
-        narration += GetRandomEvents();
+        var narration = GetRandomEvents();
         _events.Clear();
         _deathList.Clear();
         _victoryList.Clear();
@@ -156,12 +155,11 @@ public class Historian
             switch (block.type)
             {
                 case PointBlock.pointBlockType.victory:
-                    // The value is the same as "animal" from TryGetValue above.
-                    eventDescription += $"{_playerNumberAnimal[block.playerNumber].ToString().ToLower()} got to the finish line after dying.";
+                    eventDescription += $"{animal.ToString().ToLower()} got to the finish line after dying.";
                     _victoryList.Add(eventDescription);
                     break;
                 case PointBlock.pointBlockType.point:
-                    eventDescription += $"{_playerNumberAnimal[block.playerNumber].ToString().ToLower()} got to the finish line.";
+                    eventDescription += $"{animal.ToString().ToLower()} got to the finish line.";
                     _victoryList.Add(eventDescription);
                     break;
             }

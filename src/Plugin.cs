@@ -2,7 +2,6 @@ using System.Reflection;
 using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
-using Narrator;
 using UnityEngine;
 
 namespace Narrator;
