@@ -286,9 +286,6 @@ public class Narrator : MonoBehaviour
         if (narratedText.text != null && narratedText.text != "" && _transcriber)
         {
             _transcriber.SetText(narratedText.text);
-            // Cancelling pending hides first stops an earlier caption's timer from hiding this new
-            // one early.
-            _transcriber.CancelInvoke();
             // The caption stays for 2 seconds after the clip ends.
             _transcriber.DisableText(clipLength + 2);
         }
